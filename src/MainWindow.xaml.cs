@@ -17,6 +17,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
 using SnmpSharpNet;
+using Oid = SnmpSharpNet.Oid;
 
 namespace SNMPTester
 {
