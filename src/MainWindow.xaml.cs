@@ -116,6 +116,7 @@ namespace SNMPTester
                 _dtAppInfo.Vendor = dev.Vendor;
                 _dtAppInfo.Domain = dev.Domain;
                 _dtAppInfo.DeviceType = dev.DeviceType;
+                LogAppInfo("Startup");
             }
             catch (Exception ex)
             {
@@ -829,6 +830,7 @@ namespace SNMPTester
                 WebClient client = new WebClient();
                 client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
                 client.Encoding = Encoding.UTF8;
+                _dtAppInfo.EventType = EventType;
                 var ser = new JavaScriptSerializer();
                 var data = ser.Serialize(_dtAppInfo);
 
