@@ -10,7 +10,6 @@ namespace SnmpSharpNet
     public enum PduType : byte
     {
         GetNext = 0xA1,
-        Response = 0xA2,
         GetBulk = 0xA5
     }
 
