@@ -12,8 +12,8 @@ namespace SNMPTester {
 		private void Application_Startup(object sender, StartupEventArgs e) {
 			MainWindow window = new MainWindow();
 
-			// Any exception while showing or filling the window is swallowed, so startup errors go
-			// unreported.
+			// Any exception while showing or filling the window is shown to the user, and the
+			// application then shuts down.
 			try
 			{
 				// Only exactly one argument fills the target field; zero or several arguments just
@@ -26,8 +26,11 @@ namespace SNMPTester {
 					window.Show();
 				}
 			}
-			catch (Exception)
-			{}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+				Shutdown();
+			}
 
 		}
     }

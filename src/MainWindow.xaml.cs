@@ -94,9 +94,8 @@ namespace SNMPTester
                     // so the first address needs no special case.
                     _dtAppInfo.LocalIPAddress += _localIPs[i].ToString() + "; ";
                 }
-                // With no IPv4 addresses, LocalIPAddress is still null here. EndsWith then throws,
-                // and the remaining app info fields are never filled.
-                if (_dtAppInfo.LocalIPAddress.EndsWith("; "))
+                // With no IPv4 addresses, LocalIPAddress is still null here and stays null.
+                if (_dtAppInfo.LocalIPAddress != null && _dtAppInfo.LocalIPAddress.EndsWith("; "))
                 {
                     _dtAppInfo.LocalIPAddress = _dtAppInfo.LocalIPAddress.Substring(0, _dtAppInfo.LocalIPAddress.Length - 2);
                 }
@@ -146,27 +145,29 @@ namespace SNMPTester
         {
             try
             {
-                if (!IPAddress.TryParse(tbIP.Text, out _ipa))
+                if (tbBtnScan.Text != "Stop Scan" && !IPAddress.TryParse(tbIP.Text, out _ipa))
                 {
                     LogEvent("Not a valid IP Address");
                     return;
                 }
 
-                if (!int.TryParse(tbDelay.Text, out _delay))
+                if (tbBtnScan.Text != "Stop Scan" && !int.TryParse(tbDelay.Text, out _delay))
                 {
                     LogEvent("Not a valid delay");
                     return;
                 }
 
-                // The button caption decides whether this click starts or stops a scan. Both the
-                // IP and delay checks above run first, so an invalid IP or delay also blocks Stop.
+                // The button caption decides whether this click starts or stops a scan. The IP and
+                // delay checks above only run when it starts one.
                 if (tbBtnScan.Text == "Stop Scan")
                 {
                     tbBtnScan.Text = "Start Scan";
                     LogEvent("Stopping Scan...");
                     tbStatus.Text = "Stopping Scan";
-                    // CancelAsync only sets a flag. The worker may still be waiting on a request
-                    // or paused, so the Finished message comes later, from RunWorkerCompleted.
+                    // CancelAsync only sets a flag. The worker may still be waiting on a request,
+                    // so the Finished message comes later, from RunWorkerCompleted, which also
+                    // enables the button again for the next scan.
+                    btnScan.IsEnabled = false;
                     _bgw.CancelAsync();
                 }
                 else
@@ -206,16 +207,15 @@ namespace SNMPTester
         }
 
         /// <summary>
-        /// Runs on the UI thread. It moves the rows pending in _log into the log box and clears
-        /// _log.
+        /// Runs on the UI thread. It appends the rows that the walk passes with the event to the
+        /// log box.
         /// </summary>
         void _bgw_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             try
             {
-                tbLog.AppendText(_log);
+                tbLog.AppendText((String)e.UserState);
                 tbLog.ScrollToEnd();
-                _log = "";
                 tbStatus.Text = "Read " + _lineCount.ToString() + " rows";
             }
             catch (Exception ex)
@@ -231,6 +231,7 @@ namespace SNMPTester
                 tbStatus.Text = "Finished Scan - " + _lineCount.ToString() + " rows";
                 LogEvent("Finished Scan - " + _lineCount.ToString() + " rows");
                 tbBtnScan.Text = "Start Scan";
+                btnScan.IsEnabled = true;
             }
             catch (Exception ex)
             {
@@ -252,6 +253,7 @@ namespace SNMPTester
         /// </summary>
         void SNMPWalk2(BackgroundWorker vSender)
         {
+            UdpTarget target = null;
             try
             {
                 _log = "";
@@ -270,12 +272,12 @@ namespace SNMPTester
                 IpAddress agent = new IpAddress(_ipa);
                 Oid rootOid = new Oid(_rootOid);
                 Oid lastOid = (Oid)rootOid.Clone();
-                UdpTarget target = new UdpTarget((IPAddress)agent, 161, 2000, 3);
+                target = new UdpTarget((IPAddress)agent, 161, 2000, 3);
                 Pdu pdu = new Pdu(PduType.GetNext);
 
                 while (lastOid != null)
                 {
-                    while (_paused)
+                    while (_paused && !vSender.CancellationPending)
                     {
                         Thread.Sleep(50);
                     }
@@ -351,18 +353,21 @@ namespace SNMPTester
                     {
                         _log += DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " Error: No response from SNMP agent: " + _ipa.ToString() + "\n";
                     }
-                    if (_bgw.CancellationPending)
+                    if (vSender.CancellationPending)
                     {
+                        target.Close();
                         return;
                     }
 
                     vSender.ReportProgress(0, _log);
+                    _log = "";
                     Thread.Sleep(_delay);
                 }
                 target.Close();
             }
             catch (Exception ex)
             {
+                target?.Close();
                 vSender.ReportProgress(0, "ERROR: " + _ipa.ToString() + " : " + ex.Message);
             }
         }
@@ -373,6 +378,7 @@ namespace SNMPTester
         /// </summary>
         void SNMPWalk(BackgroundWorker vSender)
         {
+            UdpTarget target = null;
             try
             {
                 _log = "";
@@ -397,12 +403,12 @@ namespace SNMPTester
                 Oid lastOid = (Oid)rootOid.Clone();
                 // Uses UDP port 161, a 2000 ms timeout and 3 retries. A silent agent therefore
                 // blocks each iteration for several seconds before Request returns.
-                UdpTarget target = new UdpTarget((IPAddress)agent, 161, 2000, 3);
+                target = new UdpTarget((IPAddress)agent, 161, 2000, 3);
                 while (lastOid != null)
                 {
-                    // A paused walk spins here in 50 ms sleeps. Cancellation is only checked
-                    // further down, so Stop Scan has no effect until Pause is cleared.
-                    while (_paused)
+                    // A paused walk spins here in 50 ms sleeps until Pause is cleared or the scan
+                    // is stopped.
+                    while (_paused && !vSender.CancellationPending)
                     {
                         Thread.Sleep(50);
                     }
@@ -517,17 +523,17 @@ namespace SNMPTester
                         // exception.
                         _log += (_lineCount++).ToString().PadLeft(4, '0') + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " Error: No response from SNMP agent: " + _ipa.ToString() + "\n";
                     }
-                    // This reads the field _bgw rather than vSender. Returning here skips
-                    // target.Close, and any rows built in this pass are never reported.
-                    if (_bgw.CancellationPending)
+                    // Any rows built in this pass are never reported.
+                    if (vSender.CancellationPending)
                     {
+                        target.Close();
                         return;
                     }
 
-                    // The progress handler on the UI thread reads _log itself, appends it and
-                    // resets it. It ignores the UserState argument, so rows added on this thread
-                    // while that happens can be lost.
+                    // Hands the rows built so far to the progress handler on the UI thread, and
+                    // starts a new batch.
                     vSender.ReportProgress(0, _log);
+                    _log = "";
                     // This is the user-set delay between requests. A value of 0 sends the next
                     // request straight away, and a negative value other than -1 makes Thread.Sleep
                     // throw.
@@ -537,10 +543,11 @@ namespace SNMPTester
             }
             catch (Exception ex)
             {
-                // After an exception, the row is appended to _log and picked up by the next
-                // progress event. The string passed to ReportProgress is ignored by the handler.
+                target?.Close();
+                // After an exception, the row is appended to _log and reported with the rows still
+                // pending.
                 _log += (_lineCount++).ToString().PadLeft(4, '0') + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " ERROR: " + _ipa.ToString() + " : " + ex.Message + "\n";
-                vSender.ReportProgress(0, " ERROR: " + _ipa.ToString() + " : " + ex.Message);
+                vSender.ReportProgress(0, _log);
             }
         }
         #endregion Methods
@@ -580,13 +587,14 @@ namespace SNMPTester
 
         private void OpenSettings()
         {
+            StreamReader sReader = null;
             try
             {
                 // The relative file name resolves against the current working directory, which may
                 // not be the folder the executable is in.
                 if (File.Exists("SNMPTester.ini"))
                 {
-                    StreamReader sReader = new StreamReader("SNMPTester.ini");
+                    sReader = new StreamReader("SNMPTester.ini");
                     String Line;
 
                     do
@@ -626,7 +634,7 @@ namespace SNMPTester
                             {
                                 // double.Parse uses the current culture. A file written under a
                                 // culture with a different decimal separator can throw here, and
-                                // the lines after it are then not read.
+                                // the lines after it are then not read. The catch closes the file.
                                 this.Height = double.Parse(Line.Substring(Line.IndexOf(": ") + 2));
                             }
                             else if (Line.StartsWith("WindowWidth: "))
@@ -661,6 +669,7 @@ namespace SNMPTester
             }
             catch (Exception ex)
             {
+                sReader?.Close();
                 LogEvent("Application Exception: " + ex.Message);
             }
         }
@@ -1039,9 +1048,8 @@ namespace SNMPTester
                 Results = ProcessWMI(oReturnCollection);
 
                 // Array values arrive joined with ';', so a machine with several enclosure types
-                // gives a string like "3;23". That string matches no case, and ChassisType stays
-                // null.
-                String chassisType = Results[0][0].Replace("{", "").Replace("}", "").Trim();
+                // gives a string like "3;23". The first of them names the chassis.
+                String chassisType = Results[0][0].Replace("{", "").Replace("}", "").Trim().Split(';')[0];
                 switch (chassisType)
                 {
                     case "1": { Dev.ChassisType = "Other"; break; }
