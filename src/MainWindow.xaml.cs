@@ -269,10 +269,9 @@ namespace SNMPTester
                     param.Version = SnmpVersion.Ver2;
                 }
 
-                IpAddress agent = new IpAddress(_ipa);
                 Oid rootOid = new Oid(_rootOid);
                 Oid lastOid = (Oid)rootOid.Clone();
-                target = new UdpTarget((IPAddress)agent, 161, 2000, 3);
+                target = new UdpTarget(_ipa, 161, 2000, 3);
                 Pdu pdu = new Pdu(PduType.GetNext);
 
                 while (lastOid != null)
@@ -290,8 +289,8 @@ namespace SNMPTester
                     pdu.VbList.Clear();
                     pdu.VbList.Add(lastOid);
                     SnmpPacket response;
-                    if (_version == "V1") response = (SnmpV1Packet)target.Request(pdu, (IAgentParameters)param);
-                    else response = (SnmpV2Packet)target.Request(pdu, (IAgentParameters)param);
+                    if (_version == "V1") response = (SnmpV1Packet)target.Request(pdu, param);
+                    else response = (SnmpV2Packet)target.Request(pdu, param);
 
                     if (response != null)
                     {
@@ -398,12 +397,11 @@ namespace SNMPTester
                     param.Version = SnmpVersion.Ver2;
                     pdu = new Pdu(PduType.GetBulk);
                 }
-                IpAddress agent = new IpAddress(_ipa);
                 Oid rootOid = new Oid(_rootOid);
                 Oid lastOid = (Oid)rootOid.Clone();
                 // Uses UDP port 161, a 2000 ms timeout and 3 retries. A silent agent therefore
                 // blocks each iteration for several seconds before Request returns.
-                target = new UdpTarget((IPAddress)agent, 161, 2000, 3);
+                target = new UdpTarget(_ipa, 161, 2000, 3);
                 while (lastOid != null)
                 {
                     // A paused walk spins here in 50 ms sleeps until Pause is cleared or the scan
@@ -425,8 +423,8 @@ namespace SNMPTester
                     SnmpPacket response;
                     // If the reply packet is not of the cast type, this throws. The outer catch
                     // then ends the whole walk instead of treating it as a single failed request.
-                    if (_version == "V1") response = (SnmpV1Packet)target.Request(pdu, (IAgentParameters)param);
-                    else response = (SnmpV2Packet)target.Request(pdu, (IAgentParameters)param);
+                    if (_version == "V1") response = (SnmpV1Packet)target.Request(pdu, param);
+                    else response = (SnmpV2Packet)target.Request(pdu, param);
 
                     if (response != null)
                     {
@@ -853,7 +851,7 @@ namespace SNMPTester
                 // discarded.
                 new System.Threading.Thread(() =>
                 {
-                    String resp = SendHTTPRequest(req);
+                    SendHTTPRequest(req);
                 }).Start();
             }
             catch (Exception ex)
@@ -935,8 +933,7 @@ namespace SNMPTester
         {
             try
             {
-                String strConn = input;
-                byte[] plainText = Encoding.UTF8.GetBytes(strConn);
+                byte[] plainText = Encoding.UTF8.GetBytes(input);
                 byte[] initVectorBytes = Encoding.UTF8.GetBytes("<ENCRYPTION_SALT>");
 
                 // Make AESManaged object
@@ -984,8 +981,7 @@ namespace SNMPTester
                 ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(mScope, oQuery);
                 ManagementObjectCollection oReturnCollection = oSearcher.Get();
 
-                List<List<String>> Results = new List<List<String>>();
-                Results = ProcessWMI(oReturnCollection);
+                List<List<String>> Results = ProcessWMI(oReturnCollection);
                 // Takes the first connected adapter's MAC address with the colons removed. If no
                 // adapter is connected, Results is empty, indexing throws, and every step below is
                 // skipped.
