@@ -307,23 +307,23 @@ namespace SNMPTester
                                 Vb v = response.Pdu.VbList[i];
                                 if (rootOid.IsRootOf(v.Oid))
                                 {
-                                    String value = SnmpConstants.GetTypeName(v.Value.Type);
-                                    String log = _ipa.ToString() + " : " + v.Oid.ToString() + " : " + value + " : " + v.Value.ToString();
+                                    String typeName = SnmpConstants.GetTypeName(v.Value.Type);
+                                    String log = _ipa.ToString() + " : " + v.Oid.ToString() + " : " + typeName + " : " + v.Value.ToString();
 
                                     if (_search.Length == 0 || (_search.Length > 0 && v.Value.ToString().ToLower().Contains(_search.ToLower())))
                                     {
-                                        if (value == "OctetString" && v.Value.ToString().Length > 20)
+                                        if (typeName == "OctetString" && v.Value.ToString().Length > 20)
                                         {
                                             try
                                             {
-                                                String ip = log.Substring(log.LastIndexOf(":") + 1).Replace(" ", "");
-                                                byte[] bytes = new byte[ip.Length / 2];
+                                                String valueText = log.Substring(log.LastIndexOf(":") + 1).Replace(" ", "");
+                                                byte[] bytes = new byte[valueText.Length / 2];
                                                 for (int q = 0; q < bytes.Length; q++)
                                                 {
-                                                    bytes[q] = Convert.ToByte(ip.Substring(q * 2, 2), 16);
+                                                    bytes[q] = Convert.ToByte(valueText.Substring(q * 2, 2), 16);
                                                 }
-                                                ip = Encoding.ASCII.GetString(bytes);
-                                                _log += DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + log.Substring(0, log.LastIndexOf(":") + 1) + ip + "\n";
+                                                valueText = Encoding.ASCII.GetString(bytes);
+                                                _log += DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + log.Substring(0, log.LastIndexOf(":") + 1) + valueText + "\n";
                                             }
                                             catch (Exception ex)
                                             {
@@ -449,8 +449,8 @@ namespace SNMPTester
                                 // 1.3.6.1.2.1.1.2.0.
                                 if (rootOid.IsRootOf(v.Oid))
                                 {
-                                    String value = SnmpConstants.GetTypeName(v.Value.Type);
-                                    String log = _ipa.ToString() + " : " + v.Oid.ToString() + " : " + value + " : " + v.Value.ToString();
+                                    String typeName = SnmpConstants.GetTypeName(v.Value.Type);
+                                    String log = _ipa.ToString() + " : " + v.Oid.ToString() + " : " + typeName + " : " + v.Value.ToString();
 
                                     // The search is a case-insensitive substring match on the
                                     // value text only. The OID and the type name are not searched.
@@ -461,7 +461,7 @@ namespace SNMPTester
                                         // treated as space-separated hex pairs and shown as ASCII.
                                         // If the text is not hex, Convert.ToByte throws, and the
                                         // catch logs the row unchanged.
-                                        if (value == "OctetString" && v.Value.ToString().Length > 20)
+                                        if (typeName == "OctetString" && v.Value.ToString().Length > 20)
                                         {
                                             try
                                             {
@@ -469,19 +469,19 @@ namespace SNMPTester
                                                 // row. If the value itself contains ':', only the
                                                 // text after its last ':' gets converted, and the
                                                 // rest of the value is lost from the row.
-                                                String ip = log.Substring(log.LastIndexOf(":") + 1).Replace(" ", "");
+                                                String valueText = log.Substring(log.LastIndexOf(":") + 1).Replace(" ", "");
                                                 // An odd count of hex digits drops the final nibble,
                                                 // because the integer division rounds down. For
                                                 // example, "41 42 4" has 5 digits after spaces are
                                                 // removed, which gives 2 bytes: "AB".
-                                                byte[] bytes = new byte[ip.Length / 2];
+                                                byte[] bytes = new byte[valueText.Length / 2];
                                                 for (int q = 0; q < bytes.Length; q++)
                                                 {
-                                                    bytes[q] = Convert.ToByte(ip.Substring(q * 2, 2), 16);
+                                                    bytes[q] = Convert.ToByte(valueText.Substring(q * 2, 2), 16);
                                                 }
-                                                ip = Encoding.ASCII.GetString(bytes);
+                                                valueText = Encoding.ASCII.GetString(bytes);
 
-                                                _log += (_lineCount++).ToString().PadLeft(4, '0') + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + log.Substring(0, log.LastIndexOf(":") + 1) + ip + "\n";
+                                                _log += (_lineCount++).ToString().PadLeft(4, '0') + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + log.Substring(0, log.LastIndexOf(":") + 1) + valueText + "\n";
                                             }
                                             catch (Exception ex)
                                             {
@@ -746,12 +746,12 @@ namespace SNMPTester
         {
             try
             {
-                var objects = Mouse.DirectlyOver;
+                var directlyOver = Mouse.DirectlyOver;
                 // Closes only when the click lands on the dimmed outer border itself. Clicks on
                 // the inner panel or its children hit other elements.
-                if (objects.GetType() == typeof(Border))
+                if (directlyOver.GetType() == typeof(Border))
                 {
-                    if (((Border)objects).Name == "brdHelp")
+                    if (((Border)directlyOver).Name == "brdHelp")
                     {
                         brdHelp.Visibility = System.Windows.Visibility.Collapsed;
                     }
@@ -889,21 +889,21 @@ namespace SNMPTester
             try
             {
                 Byte[] cipherText = Convert.FromBase64String(base64Input);
-                byte[] initVectorBytes = Encoding.UTF8.GetBytes("<ENCRYPTION_SALT>");
+                byte[] saltBytes = Encoding.UTF8.GetBytes("<ENCRYPTION_SALT>");
 
                 // Make AESManaged object
-                AesManaged m_Cipher = new AesManaged();
-                Rfc2898DeriveBytes passwordBytes = new Rfc2898DeriveBytes("<ENCRYPTION_PASSWORD>", initVectorBytes);
+                AesManaged cipher = new AesManaged();
+                Rfc2898DeriveBytes passwordBytes = new Rfc2898DeriveBytes("<ENCRYPTION_PASSWORD>", saltBytes);
                 // Uses the largest legal size from the first range, 128 bits for AesManaged. With
                 // the largest legal key size, 256 bits, that gives a 32-byte key and a 16-byte IV,
                 // both read in order from one derived stream.
-                m_Cipher.BlockSize = m_Cipher.LegalBlockSizes[0].MaxSize;
-                m_Cipher.KeySize = m_Cipher.LegalKeySizes[0].MaxSize;
+                cipher.BlockSize = cipher.LegalBlockSizes[0].MaxSize;
+                cipher.KeySize = cipher.LegalKeySizes[0].MaxSize;
                 // The key must be read before the IV. Both come from the same PBKDF2 stream, so
                 // reversing the order changes both values and breaks compatibility with Encrypt.
-                m_Cipher.Key = passwordBytes.GetBytes(m_Cipher.KeySize / 8);
-                m_Cipher.IV = passwordBytes.GetBytes(m_Cipher.BlockSize / 8);
-                ICryptoTransform cTransform = m_Cipher.CreateDecryptor();
+                cipher.Key = passwordBytes.GetBytes(cipher.KeySize / 8);
+                cipher.IV = passwordBytes.GetBytes(cipher.BlockSize / 8);
+                ICryptoTransform cTransform = cipher.CreateDecryptor();
                 MemoryStream ms = new MemoryStream();
 
                 //Make new cryptostream - associate it with this memory stream and our decryptor. 
@@ -934,16 +934,16 @@ namespace SNMPTester
             try
             {
                 byte[] plainText = Encoding.UTF8.GetBytes(input);
-                byte[] initVectorBytes = Encoding.UTF8.GetBytes("<ENCRYPTION_SALT>");
+                byte[] saltBytes = Encoding.UTF8.GetBytes("<ENCRYPTION_SALT>");
 
                 // Make AESManaged object
-                AesManaged m_Cipher = new AesManaged();
-                Rfc2898DeriveBytes passwordBytes = new Rfc2898DeriveBytes("<ENCRYPTION_PASSWORD>", initVectorBytes);
-                m_Cipher.BlockSize = m_Cipher.LegalBlockSizes[0].MaxSize;
-                m_Cipher.KeySize = m_Cipher.LegalKeySizes[0].MaxSize;
-                m_Cipher.Key = passwordBytes.GetBytes(m_Cipher.KeySize / 8);
-                m_Cipher.IV = passwordBytes.GetBytes(m_Cipher.BlockSize / 8);
-                ICryptoTransform cTransform = m_Cipher.CreateEncryptor();
+                AesManaged cipher = new AesManaged();
+                Rfc2898DeriveBytes passwordBytes = new Rfc2898DeriveBytes("<ENCRYPTION_PASSWORD>", saltBytes);
+                cipher.BlockSize = cipher.LegalBlockSizes[0].MaxSize;
+                cipher.KeySize = cipher.LegalKeySizes[0].MaxSize;
+                cipher.Key = passwordBytes.GetBytes(cipher.KeySize / 8);
+                cipher.IV = passwordBytes.GetBytes(cipher.BlockSize / 8);
+                ICryptoTransform cTransform = cipher.CreateEncryptor();
                 MemoryStream ms = new MemoryStream();
 
                 //Make new cryptostream - associate it with this memory stream and our encryptor
@@ -1104,18 +1104,18 @@ namespace SNMPTester
                     List<PropertyData> pdCollection = moCollection[i].Properties.Cast<PropertyData>().ToList();
                     for (int q = 0; q < pdCollection.Count; q++)
                     {
-                        PropertyData value = pdCollection[q];
+                        PropertyData property = pdCollection[q];
                         // Headings are only gathered for the first object and are never returned.
                         if (i == 0)
                         {
-                            headings.Add(value.Name);
+                            headings.Add(property.Name);
                         }
-                        if (value.IsArray && value.Value != null)
+                        if (property.IsArray && property.Value != null)
                         {
                             String multiLine = "";
-                            for (int k = 0; k < ((Array)value.Value).Length; k++)
+                            for (int k = 0; k < ((Array)property.Value).Length; k++)
                             {
-                                multiLine += ((Array)value.Value).GetValue(k)?.ToString() + ";";
+                                multiLine += ((Array)property.Value).GetValue(k)?.ToString() + ";";
                             }
                             if (multiLine.EndsWith(";"))
                             {
@@ -1125,7 +1125,7 @@ namespace SNMPTester
                         }
                         else
                         {
-                            values.Add((value.Value ?? "").ToString());
+                            values.Add((property.Value ?? "").ToString());
                         }
                     }
 
